@@ -202,8 +202,7 @@ namespace IxsaVik
                     // unknown do not. The catch also covers a failed native call.
                     int vcResult = MsiQueryProductState("{7299052B-02A4-4627-81F2-1818DA5D550D}");
 
-                    //INSTALLSTATE_DEFAULT
-                    if (vcResult != 5)
+                    if (vcResult != (int)eMsiProductState.INSTALLSTATE_DEFAULT)
                         InstalledVCRedist = false;
                 }
                 catch
