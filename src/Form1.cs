@@ -176,9 +176,9 @@ namespace IxsaVik
             {
                 // ReflectionOnlyLoad throws when an exact version is absent, and any of the three
                 // failing counts as missing.
-                var ass = System.Reflection.Assembly.ReflectionOnlyLoad("Microsoft.DirectX, version=1.0.2902.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35");
-                ass = System.Reflection.Assembly.ReflectionOnlyLoad("Microsoft.DirectX.Direct3D, version=1.0.2902.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35");
-                ass = System.Reflection.Assembly.ReflectionOnlyLoad("Microsoft.DirectX.Direct3DX, version=1.0.2911.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35");
+                System.Reflection.Assembly.ReflectionOnlyLoad("Microsoft.DirectX, version=1.0.2902.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35");
+                System.Reflection.Assembly.ReflectionOnlyLoad("Microsoft.DirectX.Direct3D, version=1.0.2902.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35");
+                System.Reflection.Assembly.ReflectionOnlyLoad("Microsoft.DirectX.Direct3DX, version=1.0.2911.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35");
             }
             catch
             {
