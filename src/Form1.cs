@@ -51,8 +51,8 @@ namespace IxsaVik
             PluginListbox.Location = new Point(12, 12);
             PluginListbox.Size = new Size(400, 280);
             PluginListbox.DrawMode = DrawMode.OwnerDrawVariable;
-            PluginListbox.MeasureItem += new MeasureItemEventHandler(ListBox1_MeasureItem);
-            PluginListbox.DrawItem += new DrawItemEventHandler(ListBox1_DrawItem);
+            PluginListbox.MeasureItem += new MeasureItemEventHandler(PluginListbox_MeasureItem);
+            PluginListbox.DrawItem += new DrawItemEventHandler(PluginListbox_DrawItem);
             this.Controls.Add(PluginListbox);
 
             var uplist = BririviaAutomaticUpdatesFilter.UpdateFuncs.GetUpdateList();
@@ -88,7 +88,7 @@ namespace IxsaVik
                 cmd1Install.Enabled = true;
         }
 
-        private void ListBox1_DrawItem(object sender, DrawItemEventArgs e)
+        private void PluginListbox_DrawItem(object sender, DrawItemEventArgs e)
         {
             // Index is -1 when there is no item to paint, which would otherwise index past the
             // lists.
@@ -97,7 +97,7 @@ namespace IxsaVik
             DrawPluginEntry(Plugins[e.Index], InstalledInfo[e.Index], e);
         }
 
-        private void ListBox1_MeasureItem(object sender, MeasureItemEventArgs e)
+        private void PluginListbox_MeasureItem(object sender, MeasureItemEventArgs e)
         {
             if (e.Index == -1) return;
 
